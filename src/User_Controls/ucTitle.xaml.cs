@@ -1,0 +1,118 @@
+using SmartText.Common;
+using SmartText.Views;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Media;
+namespace SmartText.User_Controls
+{
+    public partial class ucTitle : UserControl
+    {
+        private bool isMaximized = false;
+        private double width, height, left, top;
+        public bool IsMinimizeVisible { get; set; }
+        public bool IsMaximizeVisible { get; set; }
+        public Brush BackgroundColor { get; set; }
+        public bool IsCrossVisible { get; set; } = true;
+        public ucTitle()
+        {
+            InitializeComponent();
+            DataContext = this;
+            Window window = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+
+            if (window is not null && window.GetType() == typeof(WndMain))
+            {
+                IsMinimizeVisible = IsMaximizeVisible = true;
+                top = window.Top;
+                left = window.Left;
+                width = 1024;
+                height = 640;
+            }
+        }
+
+        private void btnClose_Click(object sender, RoutedEventArgs e)
+        {
+            Window window = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+            if (window is not null)
+            {
+                if (window.GetType() == typeof(WndMain))
+                {
+                    string msg = "Are you sure you want to exit the application?";
+                    var res = WpfMessageBox.Show("", msg, MessageBoxButton.YesNo, false);
+                    if (res == MessageBoxResult.Yes)
+                        System.Windows.Application.Current.Shutdown();
+                }
+                else
+                    window.Close();
+            }
+        }
+
+        private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton == MouseButton.Left)
+            {
+                try
+                {
+                    Window window = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+                    window.DragMove();
+                }
+                catch (Exception) { }
+            }
+        }
+
+        private void btnMinimize_Click(object sender, RoutedEventArgs e)
+        {
+            var window = Application.Current.Windows.OfType<Window>().SingleOrDefault(x => x.IsActive);
+            if (window != null)
+            {
+                window.WindowState = WindowState.Minimized;
+                window.ShowInTaskbar = true;
+            }
+        }
+
+        private void btnMaxamize_Click(object sender, RoutedEventArgs e)
+        {
+            var window = (WndMain)AppCommon.ServiceProvider.GetService(typeof(WndMain));
+            if (window != null)
+            {
+                var activeScreen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle);
+
+                if (isMaximized)
+                {
+                    // Restore to original size
+                    window.WindowState = WindowState.Normal;
+                    window.Width = 1024;
+                    window.Height = 640;
+                    window.WindowStartupLocation = WindowStartupLocation.Manual;
+
+                    // Calculate center position
+                    double screenWidth = activeScreen.Bounds.Width;
+                    double screenHeight = activeScreen.Bounds.Height;
+                    double windowWidth = window.ActualWidth;
+                    double windowHeight = window.ActualHeight;
+
+                    window.Left = ((screenWidth - windowWidth) / 2) + activeScreen.Bounds.Left;
+                    window.Top = ((screenHeight - windowHeight) / 2) + activeScreen.Bounds.Top;
+
+                    isMaximized = false;
+                }
+                else
+                {
+                    // Set window to fit within screen bounds
+                    var screenBounds = activeScreen.WorkingArea;
+                    window.Left = screenBounds.Left;
+                    window.Top = screenBounds.Top;
+                    window.Width = screenBounds.Width;
+                    window.Height = screenBounds.Height;
+
+                    // Ensure it doesnt go over the screen
+                    window.MaxWidth = screenBounds.Width;
+                    window.MaxHeight = screenBounds.Height;
+                    isMaximized = true;
+                }
+            }
+        }
+    }
+}
