@@ -17,6 +17,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using AppFeature = SmartText.Common.AppFeature;
+using LicenseStatus = SmartText.ViewModels.MainWindowViewModel.LicenseStatus;
 
 namespace SmartText.ViewModels
 {
@@ -1217,7 +1218,7 @@ namespace SmartText.ViewModels
                         productKey += subStringLicenseKey[subStringLicenseKey.Count - 1];
                     productKey = productKey.ToUpper();
 
-                    OnPropertyChanged("ProductKey");
+                    OnPropertyChanged("LicKey");
 
                     OnPropertyChanged("Error");
                 }

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using SmartText.Common;
-using SmartText.Contracts;
 using SmartText.Security;
-using SmartText.Services;
 using SmartText.ViewModels;
 
 namespace SmartText.Views

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SmartText.User_Controls;
 using SmartText.ViewModels;
-using SmartText.ViewModels.RegisterViewModel;
+using static SmartText.ViewModels.RegisterViewModel;
 using TextBox = System.Windows.Controls.TextBox;
 
 namespace SmartText.Views

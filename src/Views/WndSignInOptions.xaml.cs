@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SmartText.User_Controls;
 using SmartText.ViewModels;
-using SmartText.ViewModels.RegisterViewModel;
+using static SmartText.ViewModels.RegisterViewModel;
 
 namespace SmartText.Views
 {

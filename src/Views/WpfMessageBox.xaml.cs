@@ -61,7 +61,7 @@ namespace SmartText.Views
             return Show(string.Empty, msg, type, displaySupportEmailId);
         }
 
-        public static MessageBoxResult Show(string msg, bool displaySupportEmailId)
+        public static MessageBoxResult Show(string msg, bool displaySupportEmailId = false)
         {
             return Show(string.Empty, msg, MessageBoxButton.OK, MessageBoxImage.None, displaySupportEmailId);
         }
@@ -80,7 +80,7 @@ namespace SmartText.Views
         /// This is the overload every other Show reaches. It blocks in ShowDialog until the box
         /// closes.
         /// </summary>
-        public static MessageBoxResult Show(string caption, string text, MessageBoxButton button, MessageBoxImage image, bool displaySupportEmailId)
+        public static MessageBoxResult Show(string caption, string text, MessageBoxButton button, MessageBoxImage image, bool displaySupportEmailId = false)
         {
             // Closing the box without pressing a button, for example from the title bar, skips
             // Button_Click and so returns No.

@@ -1,0 +1,11 @@
+namespace SmartText.Design
+{
+    public enum MessageBoxType
+    {
+        ConfirmationWithYesNo,
+        ConfirmationWithYesNoCancel,
+        Information,
+        Error,
+        Warning
+    }
+}

@@ -1,0 +1,11 @@
+namespace SmartText.Views
+{
+    public enum MessageBoxImage
+    {
+        None,
+        Question,
+        Information,
+        Error,
+        Warning
+    }
+}
