@@ -6,9 +6,11 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using SmartText.Common;
 using SmartText.DB;
 using SmartText.Helper;
+using SmartText.Views;
 
 namespace SmartText
 {
@@ -51,6 +53,12 @@ namespace SmartText
                 // Splash window from StartupUri reads the database.
                 db.Database.Migrate(); // Apply migrations at startup
             }
+
+            // Built before the Splash window from StartupUri asks it for the main window.
+            AppCommon.ServiceProvider = new ServiceCollection()
+                .AddSingleton<WndMain>()
+                .AddSingleton<WndEnterProductKey>()
+                .BuildServiceProvider();
 
             LoggerService.LogInfo("Application Started Successfully.");
 

@@ -1519,7 +1519,7 @@ namespace SmartText.ViewModels
                                         cancellationTokenSource = new CancellationTokenSource();
                                         var cancellationToken = cancellationTokenSource.Token;
 
-                                        SmartText.Views.EmailSentMessageBox msgBox = new();
+                                        SmartText.Views.EmailSentMessageBox msgBox = new() { DataContext = this };
                                         if (resp.success && !string.IsNullOrWhiteSpace(resp.message) && resp.message.Contains("successfull"))
                                         {
                                             IsEmailForTrialStartSentSuccess = true;

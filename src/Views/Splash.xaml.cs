@@ -58,7 +58,8 @@ namespace SmartText.Views
             this.Visibility = Visibility.Hidden;
             IsBusy = false;
 
-            var mainWnd = new WndMain();
+            var mainWnd = (WndMain)AppCommon.ServiceProvider.GetService(typeof(WndMain));
+            Application.Current.MainWindow = mainWnd;
             mainWnd.Show();
             AppCommon.IsAppStarted = true;
             // Check trial and paid status, show expiry window if needed
@@ -79,6 +80,10 @@ namespace SmartText.Views
                 else
                 {
                     mainWnd.ActivateTab("prfl", 0);
+                }
+                if (NotificationTrackerEngine.ShouldShowNotification())
+                {
+                    AppCommon.ShowMessage(registerViewModel.NotificationText, MessageBoxImage.Information);
                 }
             }
 
