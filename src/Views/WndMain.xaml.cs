@@ -51,6 +51,22 @@ namespace SmartText.Views
             LoadAllData();
             RegisterAllHotkeys();
             HotkeyManager.ListenForHotkeys(this);
+            HotkeyManager.HotkeyPressed += OnHotkeyPressed;
+        }
+
+        /// <summary>
+        /// The global hotkey runs every text replacement; an equation's hotkey runs that equation.
+        /// </summary>
+        private void OnHotkeyPressed(string pressedHotkey)
+        {
+            using var db = new AppDbContext();
+            if (db.Hotkey.FirstOrDefault()?.Hotkey == pressedHotkey)
+            {
+                foreach (var textReplacement in db.TextReplacements.ToList())
+                    ExecuteTextReplacement(textReplacement);
+            }
+            foreach (var equation in db.Equations.Where(e => e.Hotkey == pressedHotkey).ToList())
+                ExecuteEquation(equation);
         }
 
         private void MainWindow_Closed(object sender, EventArgs e)
@@ -77,6 +93,10 @@ namespace SmartText.Views
                 if (hotkey != null && !string.IsNullOrEmpty(hotkey.Hotkey))
                 {
                     HotkeyManager.RegisterHotkey(this, hotkey.Hotkey, hotkey);
+                }
+                foreach (var equation in db.Equations.Where(e => !string.IsNullOrEmpty(e.Hotkey)).ToList())
+                {
+                    HotkeyManager.RegisterHotkey(this, equation.Hotkey, equation);
                 }
             }
             catch (Exception ex)
@@ -512,7 +532,7 @@ namespace SmartText.Views
 
                 // The old registration is removed before the saved value is registered again.
                 HotkeyManager.UnregisterHotkeys(this);
-                RegisterAllHotkeys(); // This will now only have one active hotkey
+                RegisterAllHotkeys(); // The global hotkey and every equation hotkey
 
                 WpfMessageBox.Show($"Hotkey '{txthotkey.Text}' saved successfully.", false);
             }
