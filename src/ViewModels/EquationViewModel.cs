@@ -82,6 +82,7 @@ namespace SmartText.ViewModels
                     {
                         existingEquation.Name = SelectedEquation.Name;
                         existingEquation.Equation = SelectedEquation.Equation;
+                        existingEquation.Hotkey = SelectedEquation.Hotkey;
                         existingEquation.SyntaxPreview = SelectedEquation.GenerateSyntax(); // Update Syntax Preview
                         existingEquation.UpdatedOn = DateTime.Now;
                     }
