@@ -228,25 +228,25 @@ namespace SmartText.ViewModels
                                 // command state updates only when CommandManager requeries.
                                 CanCheckForUpdate = false;
 
-                                string updaterPath = System.IO.Path.Combine(AppContext.BaseDirectory, "UpdaterSmartWindows.exe");
-
-                                // The process is configured but never started, so the status that
-                                // follows is set without the updater having run.
-                                ProcessStartInfo startinfo = new ProcessStartInfo()
-                                {
-                                    FileName = updaterPath,
-                                    Arguments = "/justcheck",
-                                    RedirectStandardOutput = true,
-                                    UseShellExecute = false
-                                };
-
-                                Process proc = new Process();
-                                proc.StartInfo = startinfo;
+                                string versionToBeInstalled = GetVersionToBeInstalled().Trim();
 
                                 // Update LastChecked timestamp
                                 LastChecked = "Last Checked: Today, " + DateTime.Now.ToString("HH:mm");
-                                UpdateImagePath = "../Images/update_green.png";
-                                UpdateStatus = "You're up to date";
+                                if (string.IsNullOrEmpty(versionToBeInstalled))
+                                {
+                                    UpdateImagePath = "../Images/update_red.png";
+                                    UpdateStatus = "Update check failed";
+                                }
+                                else if (versionToBeInstalled == GetInstalledVersion())
+                                {
+                                    UpdateImagePath = "../Images/update_green.png";
+                                    UpdateStatus = "You're up to date";
+                                }
+                                else
+                                {
+                                    UpdateImagePath = "../Images/update_red.png";
+                                    UpdateStatus = $"Version {versionToBeInstalled} is available";
+                                }
                                 UpdateButtonText = "Check for Updates";
 
                                 // Update Current Version
