@@ -179,7 +179,7 @@ namespace SmartText.Security
         }
 
 
-        internal static (string emailId, string app_status, string dateValue) ReadRegistry_UserTracker(string systemId)
+        internal static (string systemId, string emailId, string app_status) ReadRegistry_UserTracker(string systemId)
         {
             var key = systemId + "-IDSYSTEM";
             var subKeyValue = string.Empty;
@@ -212,8 +212,7 @@ namespace SmartText.Security
             {
                 var emailId = dateTimeValues[1];
                 var app_status = dateTimeValues[2];
-                var dateValue = dateTimeValues[3];
-                return (emailId, app_status, dateValue);
+                return (dateTimeValues[0], emailId, app_status);
             } else 
             {
                 return (string.Empty,string.Empty, string.Empty);

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using Microsoft.EntityFrameworkCore;
 using SmartText.DB;
 using SmartText.Models;
@@ -8,12 +9,25 @@ namespace SmartText.Tests
 {
     public class DatabaseTests
     {
-        [Fact]
-        public void MigratedFreshDatabase_ListsWhatWasAddedInTheMainWindow()
+        /// <summary>
+        /// Points the local application data folder, where the database and the log live, at a
+        /// new temp folder: before any test runs, and again for a fresh database.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseTempDataHome() => UseFreshDataHome();
+
+        private static string UseFreshDataHome()
         {
             string dataHome = Path.Combine(Path.GetTempPath(), "smarttext-tests-" + Guid.NewGuid());
             Directory.CreateDirectory(dataHome);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            return dataHome;
+        }
+
+        [Fact]
+        public void MigratedFreshDatabase_ListsWhatWasAddedInTheMainWindow()
+        {
+            string dataHome = UseFreshDataHome();
 
             using (var db = new AppDbContext())
             {
