@@ -30,6 +30,14 @@ namespace SmartText.User_Controls
                 width = 1024;
                 height = 640;
             }
+            // Built inside WndMain's InitializeComponent, before it is active: test the host once loaded.
+            Loaded += (s, e) =>
+            {
+                if (Window.GetWindow(this)?.GetType() != typeof(WndMain)) return;
+                IsMinimizeVisible = IsMaximizeVisible = true;
+                btnMinimize.GetBindingExpression(VisibilityProperty)?.UpdateTarget();
+                btnMaxamize.GetBindingExpression(VisibilityProperty)?.UpdateTarget();
+            };
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)

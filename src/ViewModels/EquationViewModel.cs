@@ -171,7 +171,7 @@ namespace SmartText.ViewModels
                 // tied to the main window.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    // Every equation is registered with the same id of 1.
+                    // HotkeyManager gives each hotkey text its own id; the 1 only names the source.
                     HotkeyManager.RegisterHotkey(Application.Current.MainWindow, equation.Hotkey, 1);
                 });
                 Logger.Info($"Hotkey {equation.Hotkey} registered for equation '{equation.Name}'.");
