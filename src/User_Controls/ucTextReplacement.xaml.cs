@@ -39,7 +39,7 @@ namespace SmartText.User_Controls
             var modifiers = Keyboard.Modifiers;
             var key = e.Key == Key.System ? e.SystemKey : e.Key;
 
-            var combo = new List<string>(_pressedKeys);
+            var combo = new List<string>();
 
             if (modifiers.HasFlag(ModifierKeys.Control) && !combo.Contains("Ctrl"))
                 combo.Add("Ctrl");

@@ -86,6 +86,8 @@ namespace SmartText.User_Controls
             if (window != null)
             {
                 var activeScreen = System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(window).Handle);
+                // Screen sizes are in pixels; the window's are in device-independent units.
+                var dpi = VisualTreeHelper.GetDpi(window);
 
                 if (isMaximized)
                 {
@@ -96,13 +98,13 @@ namespace SmartText.User_Controls
                     window.WindowStartupLocation = WindowStartupLocation.Manual;
 
                     // Calculate center position
-                    double screenWidth = activeScreen.Bounds.Width;
-                    double screenHeight = activeScreen.Bounds.Height;
-                    double windowWidth = window.ActualWidth;
-                    double windowHeight = window.ActualHeight;
+                    double screenWidth = activeScreen.Bounds.Width / dpi.DpiScaleX;
+                    double screenHeight = activeScreen.Bounds.Height / dpi.DpiScaleY;
+                    double windowWidth = window.Width;
+                    double windowHeight = window.Height;
 
-                    window.Left = ((screenWidth - windowWidth) / 2) + activeScreen.Bounds.Left;
-                    window.Top = ((screenHeight - windowHeight) / 2) + activeScreen.Bounds.Top;
+                    window.Left = ((screenWidth - windowWidth) / 2) + activeScreen.Bounds.Left / dpi.DpiScaleX;
+                    window.Top = ((screenHeight - windowHeight) / 2) + activeScreen.Bounds.Top / dpi.DpiScaleY;
 
                     isMaximized = false;
                 }
@@ -110,14 +112,14 @@ namespace SmartText.User_Controls
                 {
                     // Set window to fit within screen bounds
                     var screenBounds = activeScreen.WorkingArea;
-                    window.Left = screenBounds.Left;
-                    window.Top = screenBounds.Top;
-                    window.Width = screenBounds.Width;
-                    window.Height = screenBounds.Height;
+                    window.Left = screenBounds.Left / dpi.DpiScaleX;
+                    window.Top = screenBounds.Top / dpi.DpiScaleY;
+                    window.Width = screenBounds.Width / dpi.DpiScaleX;
+                    window.Height = screenBounds.Height / dpi.DpiScaleY;
 
                     // Ensure it doesnt go over the screen
-                    window.MaxWidth = screenBounds.Width;
-                    window.MaxHeight = screenBounds.Height;
+                    window.MaxWidth = screenBounds.Width / dpi.DpiScaleX;
+                    window.MaxHeight = screenBounds.Height / dpi.DpiScaleY;
                     isMaximized = true;
                 }
             }

@@ -80,6 +80,8 @@ namespace SmartText.ViewModels
                     // is never attached to this context. Otherwise the model itself is inserted.
                     if (existingEquation != null)
                     {
+                        // A changed hotkey gives up the old one; the new one is registered below.
+                        if (existingEquation.Hotkey != SelectedEquation.Hotkey) UnregisterHotkey(existingEquation);
                         existingEquation.Name = SelectedEquation.Name;
                         existingEquation.Equation = SelectedEquation.Equation;
                         existingEquation.Hotkey = SelectedEquation.Hotkey;
@@ -105,6 +107,7 @@ namespace SmartText.ViewModels
             catch (Exception ex)
             {
                 Logger.Error(ex, "Error while saving equation.");
+                AppCommon.ShowMessage("The equation could not be saved: " + ex.Message, MessageBoxImage.Error);
             }
         }
 

@@ -152,8 +152,7 @@ namespace SmartText.ViewModels
 		}
 
 		/// <summary>
-		/// Deletes only the database row. Unlike EquationViewModel, this path does not unregister
-		/// the equation's hotkey.
+		/// Deletes the database row, then unregisters the equation's hotkey, as EquationViewModel does.
 		/// </summary>
 		private void DeleteEquation(EquationModel equation)
 		{
@@ -172,6 +171,8 @@ namespace SmartText.ViewModels
 							db.SaveChanges();
 						}
 					}
+					if (!string.IsNullOrEmpty(equation.Hotkey))
+						HotkeyManager.UnregisterHotkey(Application.Current.MainWindow, equation.Hotkey);
 					LoadData(); // Refresh UI
 					Logger.Info($"Equation '{equation.Name}' deleted.");
 				}

@@ -151,6 +151,7 @@ namespace SmartText.ViewModels
             catch (Exception ex)
             {
                 Logger.Error(ex, "Error saving text replacement.");
+                AppCommon.ShowMessage("The text replacement could not be saved: " + ex.Message, Views.MessageBoxImage.Error);
             }
         }
 

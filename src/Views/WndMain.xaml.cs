@@ -101,6 +101,7 @@ namespace SmartText.Views
             }
             catch (Exception ex)
             {
+                AppCommon.ShowMessage("The hotkeys could not be registered: " + ex.Message, MessageBoxImage.Error);
             }
         }
 
@@ -110,7 +111,7 @@ namespace SmartText.Views
             {
                 ClipboardHelper.SetClipboardText(EquationSolver.Solve(equation.Equation));
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show("Error during equation: " + ex.Message); }
         }
 
         private void ExecuteTextReplacement(TextReplacementModel textReplacement)
@@ -182,11 +183,14 @@ namespace SmartText.Views
             // Save current clipboard
             string originalClipboardText = Clipboard.GetText();
 
+            // Emptied first, so a copy that has not finished yet reads as empty, never as the old text
+            Clipboard.Clear();
+
             // Simulate CTRL+A & CTRL+C on the focused control
             System.Windows.Forms.SendKeys.SendWait("^a");
-            // SendWait returns only after the keystrokes have been processed, so the clipboard is
-            // read after the copy.
             System.Windows.Forms.SendKeys.SendWait("^c");
+            // The other process copies on its own time: give it the same pause as the paste.
+            Thread.Sleep(100);
 
             // Grab the text from the clipboard
             string selectedText = Clipboard.GetText();
@@ -427,8 +431,8 @@ namespace SmartText.Views
         }
 
         /// <summary>
-        /// This list keeps growing across KeyDown events. Only btncancel_Click empties it, and key
-        /// releases never remove entries.
+        /// The combination last built. Each KeyDown builds it anew from the keys held then, and
+        /// btncancel_Click empties it.
         /// </summary>
         private List<string> _pressedKeys = new List<string>();
 
@@ -436,9 +440,8 @@ namespace SmartText.Views
         private void OnHotkeyTextBoxKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
                 string formattedHotkey = GetFormattedHotkey(e);
-            // The text box is not updated for combinations over 12 characters, but _pressedKeys
-            // has already grown. "Ctrl+Shift+A" (12) is shown, while "Ctrl+Alt+Delete" (15) is
-            // not.
+            // The text box is not updated for combinations over 12 characters. "Ctrl+Shift+A" (12)
+            // is shown, while "Ctrl+Alt+Delete" (15) is not.
             if (formattedHotkey.Length > 12)
                 return;
 
@@ -453,9 +456,9 @@ namespace SmartText.Views
             // SystemKey.
             Key key = e.Key == Key.System ? e.SystemKey : e.Key;
 
-            List<string> currentKeys = new List<string>(_pressedKeys);
+            List<string> currentKeys = new List<string>();
 
-            // Modifiers are added once each, in the order they are first seen. Ctrl then K gives
+            // The modifiers held now are added in the order Ctrl, Shift, Alt. Ctrl then K gives
             // "Ctrl+K".
             if ((modifiers & ModifierKeys.Control) == ModifierKeys.Control && !currentKeys.Contains("Ctrl"))
                 currentKeys.Add("Ctrl");
@@ -538,6 +541,7 @@ namespace SmartText.Views
             }
             catch (Exception ex)
             {
+                AppCommon.ShowMessage("The hotkey could not be saved: " + ex.Message, MessageBoxImage.Error);
             }
         }
 
