@@ -8,7 +8,7 @@ namespace SmartText.User_Controls
 {
     public partial class ucAddNewHotkey : UserControl
     {
-        public event Action CancelRequested2;
+        public event Action CancelRequested;
         private List<string> _pressedKeys = new();
         public ucAddNewHotkey()
         {
@@ -47,7 +47,7 @@ namespace SmartText.User_Controls
 
         private void btncancel_Click(object sender, RoutedEventArgs e)
         {
-            CancelRequested2?.Invoke();
+            CancelRequested?.Invoke();
         }
 
         private void OnHotkeyTextBoxKeyDown(object sender, KeyEventArgs e)
@@ -70,7 +70,7 @@ namespace SmartText.User_Controls
         {
             if (DataContext is EquationViewModel vm)
             {
-                vm.OnSaveSuccess = () => CancelRequested2?.Invoke();
+                vm.OnSaveSuccess = () => CancelRequested?.Invoke();
             }
         }
 

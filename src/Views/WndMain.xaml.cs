@@ -227,7 +227,7 @@ namespace SmartText.Views
 
             // Puts back the tab content saved above and reloads the lists, so any saved change
             // shows up.
-            updateEquation.CancelRequested2 += () =>
+            updateEquation.CancelRequested += () =>
             {
                 tbProfiles.Content = previousContent;
                 if (DataContext is MainWindowViewModel mainViewModel)
@@ -391,7 +391,7 @@ namespace SmartText.Views
 
             var addNewHotkey = new ucAddNewHotkey();
 
-            addNewHotkey.CancelRequested2 += () =>
+            addNewHotkey.CancelRequested += () =>
             {
                 tbProfiles.Content = previousContent;
                 if (DataContext is MainWindowViewModel mainViewModel)
