@@ -416,9 +416,9 @@ namespace SmartText.Views
         {
             var previousContent = tbtxtReplacement.Content;
 
-            var addNewTestReplacement = new ucTextReplacement();
+            var addNewTextReplacement = new ucTextReplacement();
 
-            addNewTestReplacement.CancelRequested += () =>
+            addNewTextReplacement.CancelRequested += () =>
             {
                 tbtxtReplacement.Content = previousContent;
                 if (DataContext is MainWindowViewModel mainViewModel)
@@ -427,7 +427,7 @@ namespace SmartText.Views
                 }
             };
 
-            tbtxtReplacement.Content = addNewTestReplacement;
+            tbtxtReplacement.Content = addNewTextReplacement;
         }
 
         /// <summary>
