@@ -61,7 +61,7 @@ namespace SmartText.ViewModels
 
         private string updateStatus = string.Empty;
         private string updateImagePath = string.Empty;
-        private string newVersion = string.Empty;
+        private string currentVersion = string.Empty;
         private string lastChecked = string.Empty;
         private string lastCheckedDate = string.Empty;
         private string updateButtonText = string.Empty;
@@ -91,10 +91,10 @@ namespace SmartText.ViewModels
 
         public string CurrentVersion
         {
-            get => newVersion;
+            get => currentVersion;
             set
             {
-                newVersion = value;
+                currentVersion = value;
                 OnPropertyChanged(nameof(CurrentVersion));
             }
         }
