@@ -5,7 +5,7 @@ namespace SmartText.Security
         private const string subKeyName = "notification_tracker";
         
 
-        private static void UpdatelDate(DateTime dateTime)
+        private static void UpdateDate(DateTime dateTime)
         {
             UpdateRegistryString(subKeyName, dateTime.ToString());
         }
@@ -30,7 +30,7 @@ namespace SmartText.Security
             if (subKeyUpdatedDate.Date != now.Date)
             {
                 show = true;
-                UpdatelDate(now);
+                UpdateDate(now);
             }
 
             return show;
