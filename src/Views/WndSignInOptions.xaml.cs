@@ -24,13 +24,13 @@ namespace SmartText.Views
             }
 
             // Subscribe to ViewModel changes
-            Loaded += WndSignIn_Loaded;
+            Loaded += WndSignInOptions_Loaded;
         }
         /// <summary>
         /// The subscription is made on Loaded, so it follows whatever view model is the DataContext
         /// by then.
         /// </summary>
-        private void WndSignIn_Loaded(object sender, RoutedEventArgs e)
+        private void WndSignInOptions_Loaded(object sender, RoutedEventArgs e)
         {
             // Subscribe to ViewModel changes
             var viewModel = DataContext as RegisterViewModel;
@@ -45,9 +45,7 @@ namespace SmartText.Views
             if (e.PropertyName == "IsRegisterSuccess")
             {
                 var viewModel = sender as RegisterViewModel;
-                // The view model's DialogResult must hold a value whenever IsRegisterSuccess is
-                // raised, because the cast to bool throws on null.
-                if (viewModel != null && (bool)viewModel.DialogResult)
+                if (viewModel != null && viewModel.DialogResult)
                 {
                     Close();
                 }
