@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Security;
 using System.Windows;
 using System.Windows.Controls;
+using SmartText.Common;
 using SmartText.User_Controls;
 using SmartText.ViewModels;
 using static SmartText.ViewModels.RegisterViewModel;
@@ -49,21 +50,21 @@ namespace SmartText.Views
                     Application.Current.Shutdown();
                 }
 
-                // Tab order and first focus depend on WndType: 1 is product key sign-in, 2 is
-                // register, 3 is e-mail update. Any other value leaves the order unchanged.
+                // Tab order and first focus depend on WndType. Any other kind of window leaves the
+                // order unchanged.
                 if (e.PropertyName == "IsApplyTabIndexSetting" && viewModel.IsApplyTabIndexSetting)
                 {
                     switch (viewModel.WndType)
                     {
-                        case 1: // Product Key Sign in window
+                        case Constants.ACTIVATE_BY_PRODUCTKEY_WND:
                             this.tbProductKey.TabIndex = 0;
                             this.tbEmail.TabIndex = 1;
                             this.btnActivateApp.TabIndex = 2;
                             this.tbProductKey.Focus();
                             break;
 
-                        case 2: // Register window
-                            // In the register window, a visible e-mail box means e-mail and
+                        case Constants.ACTIVATE_BY_LOGIN_WND:
+                            // In the login window, a visible e-mail box means e-mail and
                             // password entry; otherwise the user picks from the product key list.
                             // The password tab slot goes to whichever password box is showing.
                             if (this.tbEmail.Visibility == Visibility.Visible)
@@ -87,7 +88,7 @@ namespace SmartText.Views
                                 this.cbxProductKeys.Focus();
                             }
                             break;
-                        case 3: // Update Email ID Sign in window
+                        case Constants.ACTIVATE_START_TRAIL_WND:
                             this.tbEmail.TabIndex = 0;
                             this.btnActivateApp.TabIndex = 1;
                             this.tbEmail.Focus();
