@@ -66,7 +66,7 @@ namespace SmartText.ViewModels
 		public string licenseExpireTime => SolutionCommon.licenseExpireTime;
 
 		/// <summary>
-		/// The numeric values must match the integers stored in SolutionCommon.SubscriptionType.
+		/// The numeric values match the subscription type codes in RegisterViewModel.SubscriptionType.
 		/// Undefined, Expired and any unknown number fall to the default label.
 		/// </summary>
 		public enum LicenseStatus
@@ -85,7 +85,7 @@ namespace SmartText.ViewModels
 		{
 			get
 			{
-				switch ((LicenseStatus)SolutionCommon.SubscriptionType)
+				switch (SolutionCommon.SubscriptionType)
 				{
 					case LicenseStatus.LifetimeLicensed: return "Lifetime Subscription";
 					// Free is shown to the user as an expired licence.
