@@ -321,7 +321,7 @@ namespace SmartText.Views
             // A radius-3 blur is applied while a child window is open. Passing false removes the
             // effect.
             Effect = isChildOpen ? new System.Windows.Media.Effects.BlurEffect { Radius = 3 } : null;
-            Opacity = isChildOpen ? 1 : 1;
+            Opacity = 1;
             UpdateLayout();
             InvalidateVisual();
         }
