@@ -250,8 +250,7 @@ namespace SmartText.ViewModels
                                 UpdateButtonText = "Check for Updates";
 
                                 // Update Current Version
-                                string versionNow = AppCommon.ProductVersion;
-                                CurrentVersion = $"Version {versionNow}";
+                                CurrentVersion = $"Version {AppCommon.ProductVersion}";
                             }
                         }
                         catch (Exception ex)
