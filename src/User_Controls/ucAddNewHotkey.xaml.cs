@@ -9,7 +9,6 @@ namespace SmartText.User_Controls
     public partial class ucAddNewHotkey : UserControl
     {
         public event Action CancelRequested;
-        private List<string> _pressedKeys = new();
         public ucAddNewHotkey()
         {
             InitializeComponent();
@@ -39,8 +38,6 @@ namespace SmartText.User_Controls
                 if (!combo.Contains(keyStr))
                     combo.Add(keyStr);
             }
-
-            _pressedKeys = combo;
 
             return string.Join("+", combo);
         }

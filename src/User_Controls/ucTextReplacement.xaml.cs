@@ -8,7 +8,6 @@ namespace SmartText.User_Controls
     public partial class ucTextReplacement : UserControl
     {
         public event Action CancelRequested;
-        private List<string> _pressedKeys = new();
         public ucTextReplacement()
         {
             InitializeComponent();
@@ -57,8 +56,6 @@ namespace SmartText.User_Controls
                 if (!combo.Contains(keyStr))
                     combo.Add(keyStr);
             }
-
-            _pressedKeys = combo;
 
             return string.Join("+", combo);
         }

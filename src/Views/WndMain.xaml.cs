@@ -430,12 +430,6 @@ namespace SmartText.Views
             tbtxtReplacement.Content = addNewTextReplacement;
         }
 
-        /// <summary>
-        /// The combination last built. Each KeyDown builds it anew from the keys held then, and
-        /// btncancel_Click empties it.
-        /// </summary>
-        private List<string> _pressedKeys = new List<string>();
-
         // Update the hotkey when keys are pressed.
         private void OnHotkeyTextBoxKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
@@ -478,14 +472,12 @@ namespace SmartText.Views
                     currentKeys.Add(keyStr);
             }
 
-            _pressedKeys = currentKeys;
             return string.Join("+", currentKeys);
         }
 
         private void btncancel_Click(object sender, RoutedEventArgs e)
         {
             txthotkey.Clear();
-            _pressedKeys.Clear();
         }
         private HotkeysModel HotkeysModel { get; set; }
         private void Button_Click(object sender, RoutedEventArgs e)
